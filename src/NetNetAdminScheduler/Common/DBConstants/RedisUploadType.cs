@@ -1,0 +1,12 @@
+namespace NetNetAdminScheduler
+{
+    public enum RedisUploadType
+    {
+        User,
+        UserMigration,
+        Contact,
+        ProductAllowed,
+        SecondLevelAuth,
+        UserTemplateMapping
+    }
+}
