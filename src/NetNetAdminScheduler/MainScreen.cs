@@ -1,10 +1,5 @@
 using Chilkat;
 using FT.AdminBL;
-using FT.BLCommon.COMMON;
-using FT.BLCommon.COMMONCLASS.ACCOUNT;
-using FT.BLCommon.COMMONCLASS.COMMON;
-using FT.BLCommon.COMMONCLASS.TRACK;
-using FT.BLCommon.COMMONCLASS.USER;
 using FT.GenericBL;
 using Microsoft.Owin.Hosting;
 using System;

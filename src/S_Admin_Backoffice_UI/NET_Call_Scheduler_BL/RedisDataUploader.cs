@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using FT.AdminBL;
-using FT.Constants;
 using FT.GenericBL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Newtonsoft.Json.Linq;

@@ -1,0 +1,10 @@
+namespace FT.Constant
+{
+    public static class Constants
+    {
+        public enum RequestProduct
+        {
+            RISK
+        }
+    }
+}
