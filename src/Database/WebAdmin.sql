@@ -251,9 +251,9 @@ BEGIN
       FROM tbl_WABulkMigratedUser b
      WHERE b.sTransactionId = p_sTransactionId AND b.nStatus = 0
     ON DUPLICATE KEY UPDATE sGroupId = VALUES(sGroupId), sUserName = VALUES(sUserName), sManagerIP = VALUES(sManagerIP),
-           nCategoryId = VALUES(nCategoryId), sMemberId = IF(p_cOverwriteMemberId = 'Y', VALUES(sMemberId), sMemberId),
-           sPAN = IF(p_cPAN = 'Y', VALUES(sPAN), sPAN), sMobileNo = IF(p_cMobile = 'Y', VALUES(sMobileNo), sMobileNo),
-           sEmail = IF(p_cMail = 'Y', VALUES(sEmail), sEmail), sPassword = VALUES(sPassword),
+           nCategoryId = VALUES(nCategoryId), sMemberId = IF(p_cOverwriteMemberId = 'Y', VALUES(sMemberId), tbl_WAUser.sMemberId),
+           sPAN = IF(p_cPAN = 'Y', VALUES(sPAN), tbl_WAUser.sPAN), sMobileNo = IF(p_cMobile = 'Y', VALUES(sMobileNo), tbl_WAUser.sMobileNo),
+           sEmail = IF(p_cMail = 'Y', VALUES(sEmail), tbl_WAUser.sEmail), sPassword = VALUES(sPassword),
            nGeneralSettingsTemplateId = VALUES(nGeneralSettingsTemplateId), sMigrationTransactionId = VALUES(sMigrationTransactionId),
            sLastModifiedBy = VALUES(sLastModifiedBy), dtLastModified = VALUES(dtLastModified);
     UPDATE tbl_WABulkMigratedUser SET nStatus = 1 WHERE sTransactionId = p_sTransactionId AND nStatus = 0;

@@ -40,6 +40,7 @@ namespace NetNetAdminScheduler.WEBAPI
                 if (sTenantId == ConfigManager.TENANTID && sStatus == "connected")
                 {
                     RedisFailedRequestUpdater.Enqueue(1);
+                    objResponse.ResponseStatus = true;
                     ErrorLog.WriteLog("RedisFailedDataUpdater.cs", "RedisStatus", "Redis connected event received from cache service");
                 }
             }
