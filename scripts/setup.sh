@@ -19,6 +19,6 @@ mariadb < src/Database/ODIN.sql
 
 if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:99
-  [ -e /tmp/.X11-unix/X99 ] || (Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
+  pgrep -x Xvfb >/dev/null || (rm -f /tmp/.X99-lock; Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &)
   sleep 1
 fi

@@ -321,6 +321,10 @@ namespace NetNetAdminScheduler
                             continue;
                         }
                     }
+                    if (cancelTokenSrc.Token.IsCancellationRequested)
+                    {
+                        break;
+                    }
                     ExecuteSchedule(ActiveScheduleToProcess);
                 }
             }
