@@ -80,4 +80,23 @@ public class RedisUploadTests
         Scheduler.Until(() => Status("Contact", "T10").StartsWith("3:"), 30, "the timer to upload it");
         Assert.NotEmpty(Scheduler.Cache(FT.UserBL.Redis.CommonMethod.GetHashKey("Contact"), "Contact"));
     }
+
+    [Fact]
+    public void The_odin_password_sync_queues_the_upload_of_a_templates_changed_users()
+    {
+        Scheduler.Sql($@"INSERT INTO tbl_WASITemplate VALUES ('SI9', 'Sync', '{Scheduler.OdinConnString}', 'RM', 9999999999);
+                         UPDATE tbl_WAUser SET sTemplateId = 'SI9', dtLastModified = NOW() WHERE sUserId = 'RU1';");
+        ConfigManager.REDIS_WADATA_SYNC_FLAG = "ON";
+        try
+        {
+            RedisDataUploader.UploadInitialRecords(1);
+            Scheduler.Until(() => Status("User", "SYNC_SI9").StartsWith("3:"), 30, "the upload of the synced users");
+            RedisDataUploader.UploadInitialRecords(1);
+            Assert.StartsWith("3:", Status("User", "SYNC_SI9"));
+        }
+        finally
+        {
+            ConfigManager.REDIS_WADATA_SYNC_FLAG = "OFF";
+        }
+    }
 }

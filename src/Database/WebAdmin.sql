@@ -333,17 +333,20 @@ END$$
 CREATE OR REPLACE PROCEDURE stp_WAProcessRedisLastSyncPwd(IN p_sTemplateId VARCHAR(50), IN p_sOMIP VARCHAR(50))
 BEGIN
   UPDATE tbl_WAUser u JOIN tbl_WABulkRedisLastSyncPwd b ON b.sLoginUserId = u.sUserId AND b.sLoginGroupId = u.sGroupId
-     SET u.sPassword = b.sODINPassword
+     SET u.sPassword = b.sODINPassword, u.dtLastModified = NOW()
    WHERE u.sTemplateId = p_sTemplateId AND u.sManagerIP = p_sOMIP;
   UPDATE tbl_WASITemplate SET nPwdSyncTime = (SELECT COALESCE(MAX(nLastModifiedTime), nPwdSyncTime) FROM tbl_WABulkRedisLastSyncPwd)
    WHERE sTemplateId = p_sTemplateId;
   DELETE FROM tbl_WABulkRedisLastSyncPwd;
 END$$
 
--- queues the users' upload after a template's sync
+-- after a template's sync, queues the users' upload when a user of the template changed since it was last queued
 CREATE OR REPLACE PROCEDURE stp_WAPrepareRedisSyncData(IN p_sTemplateId VARCHAR(50))
 BEGIN
-  CALL stp_WAUpdateRedisUploadTypeStatus('User', CONCAT('SYNC_', p_sTemplateId), 1, 0);
+  IF EXISTS (SELECT 1 FROM tbl_WAUser WHERE sTemplateId = p_sTemplateId AND dtLastModified >
+             (SELECT COALESCE(MAX(dtUpdated), '1970-01-01') FROM tbl_WARedisUploadStatus WHERE sUploadType = 'User' AND sTransactionId = CONCAT('SYNC_', p_sTemplateId))) THEN
+    CALL stp_WAUpdateRedisUploadTypeStatus('User', CONCAT('SYNC_', p_sTemplateId), 1, 0);
+  END IF;
 END$$
 
 CREATE OR REPLACE PROCEDURE stp_WAGetRedisDataSyncStatus()
