@@ -140,7 +140,7 @@ public class Scheduler : IDisposable
         foreach (Process process in new[] { cache, smtp })
             if (process != null && !process.HasExited) process.Kill();
         File.Delete(DatFile);
-        // the mailed error logs: under Mono a folder and files named "<test host folder>\\MigrationLogs..."
+        // the mailed error logs: under Mono a folder and files named "<test host folder>\MigrationLogs..."
         string logs = Application.StartupPath + "\\MigrationLogs";
         foreach (string file in Directory.GetFiles(Path.GetDirectoryName(logs)).Where(f => f.StartsWith(logs)))
             File.Delete(file);
