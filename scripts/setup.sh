@@ -2,7 +2,7 @@
 # starts MariaDB (in place of SQL Server) and loads the WebAdmin and ODIN schema, and starts Xvfb
 # when there is no display.
 cd "$(dirname "${BASH_SOURCE[0]}")/.."
-packages="mono-devel libmono-system-windows-forms4.0-cil libgdiplus xvfb xauth mariadb-server mariadb-client python3-aiosmtpd nodejs"
+packages="mono-devel libmono-system-windows-forms4.0-cil libgdiplus xvfb mariadb-server mariadb-client python3-aiosmtpd nodejs"
 missing=$(for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update
