@@ -32,6 +32,18 @@ namespace FT.AdminBL
             return SyncToCache("ColumnDetails", "stp_WAGetColumnDetails", strScreenName);
         }
 
+        /// <summary>
+        /// Posts one request to the cache service as RedisDataUploader does: null when it can't be reached
+        /// </summary>
+        public static NodeResponse PostToCache(string strType, string strHashKey, string strJSONData)
+        {
+            JObject json = new JObject();
+            json.Add("type", strType);
+            json.Add("key", strHashKey);
+            json.Add("value", strJSONData);
+            return RestClientHelper.PostAsync<NodeResponse>(ConfigManager.CACHE_SERVICE_URL + "uploadTypeData", json).Result;
+        }
+
         private static GenericResponse SyncToCache(string strType, string strProcedure, params object[] arrValues)
         {
             GenericResponse oGenericResponse = new GenericResponse();
@@ -43,11 +55,7 @@ namespace FT.AdminBL
                 {
                     string strHashKey = FT.UserBL.Redis.CommonMethod.GetHashKey(strType);
                     string strJSONData = JsonConvert.SerializeObject(dtData);
-                    JObject json = new JObject();
-                    json.Add("type", strType);
-                    json.Add("key", strHashKey);
-                    json.Add("value", strJSONData);
-                    NodeResponse response = RestClientHelper.PostAsync<NodeResponse>(ConfigManager.CACHE_SERVICE_URL + "uploadTypeData", json).Result;
+                    NodeResponse response = PostToCache(strType, strHashKey, strJSONData);
                     if (response == null || !response.isSuccess)
                     {
                         dbWebAdmin.ExecuteNonQuery("stp_WAInsertRedisFailedRequest", strType, strHashKey, strJSONData);

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Threading;
+using FT.AdminBL;
 using FT.GenericBL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using Newtonsoft.Json.Linq;
 
 namespace NetNetAdminScheduler
 {
@@ -43,11 +43,7 @@ namespace NetNetAdminScheduler
                 int intReplayed = 0;
                 foreach (DataRow dr in dtRequests.Rows)
                 {
-                    JObject json = new JObject();
-                    json.Add("type", dr["sType"].ToString());
-                    json.Add("key", dr["sKey"].ToString());
-                    json.Add("value", dr["sValue"].ToString());
-                    NodeResponse response = RestClientHelper.PostAsync<NodeResponse>(ConfigManager.CACHE_SERVICE_URL + "uploadTypeData", json).Result;
+                    NodeResponse response = RedisDataUpdate.PostToCache(dr["sType"].ToString(), dr["sKey"].ToString(), dr["sValue"].ToString());
                     if (response != null && response.isSuccess)
                     {
                         db.ExecuteNonQuery("stp_WADeleteRedisFailedRequest", dr["nId"]);
