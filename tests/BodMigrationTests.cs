@@ -42,6 +42,10 @@ public class BodMigrationTests
         JArray uploaded = (JArray)Scheduler.Cache(FT.UserBL.Redis.CommonMethod.GetHashKey("UserMigration"), "UserMigration")[0];
         Assert.Equal(new[] { "A1", "A2" }, uploaded.Select(u => (string)u["UserId"]));
 
+        // a manager whose users can't be read (no ODIN connection) migrates none, though its transaction holds migrated users
+        Sync("BODX", "T2");
+        scheduler.WaitFor("BOD Process for Manager IP: BODX Completed with No Records");
+
         Sync("BODC", "T3");
         scheduler.WaitFor("BOD Process for Manager IP: BODC Completed with No Records");
 

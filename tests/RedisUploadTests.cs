@@ -1,6 +1,9 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using FT.GenericBL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using NetNetAdminScheduler;
@@ -25,6 +28,45 @@ public class RedisUploadTests
     private static string Status(string type, string transactionId)
     {
         return Convert.ToString(Scheduler.Scalar($"SELECT CONCAT(nStatus, ':', nProcessedCount) FROM tbl_WARedisUploadStatus WHERE sUploadType = '{type}' AND sTransactionId = '{transactionId}'"));
+    }
+
+    /// <summary>Runs the check with the cache service replaced by a listener that answers each post, on a thread of its own, with what answer gives</summary>
+    private void WithCache(Func<string> answer, Action check)
+    {
+        scheduler.StopCache();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(ConfigManager.CACHE_SERVICE_URL);
+        listener.Start();
+        new Thread(() =>
+        {
+            while (listener.IsListening)
+            {
+                try
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        try
+                        {
+                            byte[] body = Encoding.UTF8.GetBytes(answer());
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                            context.Response.Close();
+                        }
+                        catch (Exception) { }
+                    });
+                }
+                catch (Exception) { }
+            }
+        }) { IsBackground = true }.Start();
+        try
+        {
+            check();
+        }
+        finally
+        {
+            listener.Close();
+            scheduler.StartCache();
+        }
     }
 
     [Fact]
@@ -66,12 +108,17 @@ public class RedisUploadTests
     [Fact]
     public void An_upload_the_cache_did_not_take_fails_and_the_timer_uploads_it_again()
     {
+        // T11 failed before, after its rows up to the first were uploaded
+        int uploadedTill = Convert.ToInt32(Scheduler.Scalar("SELECT MIN(nId) FROM tbl_WAUser"));
+        Scheduler.Sql($"INSERT INTO tbl_WARedisUploadStatus VALUES ('Contact', 'T11', 1, {uploadedTill}, '2000-01-01')");
         scheduler.StopCache();
         try
         {
             Scheduler.Post("RedisUploadTypeData", new { TransactionId = "T10", UploadType = "Contact" });
             scheduler.WaitFor("Redis Data Processing for Upload Type: Contact Failed");
             Assert.StartsWith("1:", Status("Contact", "T10"));
+            Scheduler.Until(() => Convert.ToInt32(Scheduler.Scalar("SELECT YEAR(dtUpdated) FROM tbl_WARedisUploadStatus WHERE sTransactionId = 'T11'")) > 2000, 30, "the timer to retry T11");
+            Assert.Equal("1:" + uploadedTill, Status("Contact", "T11"));
         }
         finally
         {
@@ -79,6 +126,37 @@ public class RedisUploadTests
         }
         Scheduler.Until(() => Status("Contact", "T10").StartsWith("3:"), 30, "the timer to upload it");
         Assert.NotEmpty(Scheduler.Cache(FT.UserBL.Redis.CommonMethod.GetHashKey("Contact"), "Contact"));
+    }
+
+    [Fact]
+    public void An_upload_the_cache_answers_with_a_failure_fails_and_is_left_to_the_timer()
+    {
+        WithCache(() => "{\"isSuccess\":false,\"code\":\"e-105\",\"message\":\"Redis busy\"}", () =>
+        {
+            Scheduler.Post("RedisUploadTypeData", new { TransactionId = "T15", UploadType = "UserTemplateMapping" });
+            scheduler.WaitFor("Redis Data Processing for Upload Type: UserTemplateMapping Failed");
+            Assert.Equal("1:0", Status("UserTemplateMapping", "T15"));
+        });
+    }
+
+    [Fact]
+    public void Uploads_queued_together_post_to_the_cache_one_at_a_time()
+    {
+        int inFlight = 0, most = 0;
+        WithCache(() =>
+        {
+            int now = Interlocked.Increment(ref inFlight);
+            lock (this) most = Math.Max(most, now);
+            Thread.Sleep(300);
+            Interlocked.Decrement(ref inFlight);
+            return "{\"isSuccess\":true,\"code\":\"s-101\",\"message\":\"saved\"}";
+        }, () =>
+        {
+            Scheduler.Post("RedisUploadTypeData", new { TransactionId = "T13", UploadType = "ProductAllowed" });
+            Scheduler.Post("RedisUploadTypeData", new { TransactionId = "T13", UploadType = "SecondLevelAuth" });
+            Scheduler.Until(() => Status("ProductAllowed", "T13").StartsWith("3:") && Status("SecondLevelAuth", "T13").StartsWith("3:"), 30, "both uploads");
+        });
+        Assert.Equal(1, most);
     }
 
     [Fact]

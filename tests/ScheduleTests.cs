@@ -58,6 +58,21 @@ public class ScheduleTests
 
         Click("btnStop");
         Assert.True(scheduler.OnScreen(() => scheduler.Control<Button>("btnStart").Enabled));
+
+        // a schedule asleep when Stop is clicked does not run after the next Start: a daily run due in 5 to 65 seconds, started, stopped and started again, runs once
+        DateTime at = DateTime.Now.AddSeconds(65);
+        at = at.AddTicks(-(at.Ticks % TimeSpan.TicksPerMinute));
+        Scheduler.Sql($@"UPDATE tbl_WAUserMigrationSchedule SET bActive = 0;
+                         INSERT INTO tbl_WAUserMigrationSchedule (sScheduleName, nModeId, sStartTime, sEndTime, sPollIntervalTime, nTemplateId)
+                           SELECT 'Once', 1, '{at:HH:mm}', '00:00', '00:00', nTemplateId FROM tbl_WAMigrationTemplate WHERE sTemplateName = 'Users';");
+        Click("btnStart");
+        scheduler.WaitFor("Retrieved Once: migration templates from database");
+        Click("btnStop");
+        Click("btnStart");
+        scheduler.WaitFor("Migration process started for Once", 90);
+        System.Threading.Thread.Sleep(3000);
+        Assert.Single(scheduler.Lines().FindAll(l => l.Contains("Migration process started for Once")));
+        Click("btnStop");
     }
 
     [Fact]

@@ -20,4 +20,13 @@ public class WebApiTests
             Assert.Equal(new[] { "Request Data is Blank" }, answer["ErrorMessages"].ToObject<string[]>());
         }
     }
+
+    [Fact]
+    public void An_upload_type_that_is_not_known_is_refused_and_nothing_is_queued()
+    {
+        JObject answer = Scheduler.Post("RedisUploadTypeData", new { TransactionId = "T12", UploadType = "Users" });
+        Assert.False((bool)answer["ResponseStatus"]);
+        Assert.Equal(new[] { "Invalid Upload Type" }, answer["ErrorMessages"].ToObject<string[]>());
+        Assert.Null(Scheduler.Scalar("SELECT nStatus FROM tbl_WARedisUploadStatus WHERE sTransactionId = 'T12'"));
+    }
 }

@@ -10,7 +10,7 @@ namespace FT.AdminBL
     {
         /// <summary>
         /// Migrates one manager's users in the template's categories from ODIN into WebAdmin under the template's flags.
-        /// ResponseObject: the transaction id of their UserMigration upload; ResponseStatus false when no user was migrated.
+        /// ResponseObject: the transaction id of their UserMigration upload; ResponseStatus false when the manager's users could not be read or no user was migrated.
         /// </summary>
         public static async Task<RestGenericResponse> MigrateUserDataManagerWise(MigrationTemplate oMigrationTemplate, string strManagerIP, bool blnTruncateBulkData, string strTransactionId)
         {
@@ -25,7 +25,11 @@ namespace FT.AdminBL
                     {
                         MigrateODINUsers.TruncateBulkMigratedUserData(strConnString);
                     }
-                    MigrateODINUsers.MigrateSelected(strConnString, strManagerIP, 'Y', "MIGBOD", strCategoryIds, strTransactionId, 'Y');
+                    if (!MigrateODINUsers.MigrateSelected(strConnString, strManagerIP, 'Y', "MIGBOD", strCategoryIds, strTransactionId, 'Y').ResponseStatus)
+                    {
+                        objResponse.Messages.Add("Error Occured While Reading Users of Manager IP " + strManagerIP);
+                        return objResponse;
+                    }
                     GenericResponse oGenericResponse = MigrateODINUsers.MigrateSelectedUserList(strConnString, "ALL", strManagerIP, strCategoryIds,
                                                                                               oMigrationTemplate.OverwriteManagerIP ? 'Y' : 'N',
                                                                                               oMigrationTemplate.OverwriteMemberId ? 'Y' : 'N',

@@ -140,6 +140,7 @@ namespace NetNetAdminScheduler
                     }
                     else
                     {
+                        CancellationToken cancelToken = cancelTokenSrc.Token;
                         foreach (DataRow drActiveSchedule in dsActiveSchedule.Tables[0].Rows)
                         {
                             Schedule ActiveSchedule = new Schedule(drActiveSchedule);
@@ -236,8 +237,8 @@ namespace NetNetAdminScheduler
                                 ActiveSchedule.MigrationTemplateDetails = new MigrationTemplate(dsMigrationTemplate);
 
                                 AddStatusToScreen("Retrieved " + ActiveSchedule.ScheduleName + ": migration templates from database", Color.Green);
-                                Task.Factory.StartNew(() => { ProcessSchedule(ActiveSchedule); },
-                                                                                        cancelTokenSrc.Token,
+                                Task.Factory.StartNew(() => { ProcessSchedule(ActiveSchedule, cancelToken); },
+                                                                                        cancelToken,
                                                                                         TaskCreationOptions.LongRunning,
                                                                                         TaskScheduler.Current);
                                 blnStartUserMigrationSchedule = true;
@@ -262,7 +263,7 @@ namespace NetNetAdminScheduler
             return blnStartUserMigrationSchedule;
         }
   
-        private void ProcessSchedule(Schedule ActiveScheduleToProcess)
+        private void ProcessSchedule(Schedule ActiveScheduleToProcess, CancellationToken cancelToken)
         {
             try
             {
@@ -271,7 +272,7 @@ namespace NetNetAdminScheduler
                 DateTime dtEndTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, ActiveScheduleToProcess.EndTime.Hours, ActiveScheduleToProcess.EndTime.Minutes, 0);
                 while (true)
                 {
-                    if (cancelTokenSrc.Token.IsCancellationRequested)
+                    if (cancelToken.IsCancellationRequested)
                     {
                         break;
                     }
@@ -321,7 +322,7 @@ namespace NetNetAdminScheduler
                             continue;
                         }
                     }
-                    if (cancelTokenSrc.Token.IsCancellationRequested)
+                    if (cancelToken.IsCancellationRequested)
                     {
                         break;
                     }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using FT.AdminBL;
 using FT.GenericBL;
 using Microsoft.Practices.EnterpriseLibrary.Data;
@@ -179,10 +180,10 @@ namespace NetNetAdminScheduler
                 Common.AddStatusToScreen(String.Format("Redis Data Processing for Upload Type: {0} Started...", item.UploadType.ToString()),
                             System.Drawing.Color.Black);
 
-                UploadDataTableToRedis(item);
+                UploadDataTableToRedis(item).Wait();
             }
         }
-        private async static void UploadDataTableToRedis(RedisUpload redisUpload)
+        private async static Task UploadDataTableToRedis(RedisUpload redisUpload)
         {
             try
             {
@@ -198,7 +199,7 @@ namespace NetNetAdminScheduler
                 DataTable dtData = GetDataToUpload(redisUpload.UploadType, redisUpload.TransactionId, redisUpload.UploadedTill);
 
                 int intBatchSize = 100;
-                int intProcessedTill = 0;
+                int intProcessedTill = redisUpload.UploadedTill;
                 int intRowsCount = 0;
 
                 NodeResponse response = new NodeResponse();
@@ -245,7 +246,7 @@ namespace NetNetAdminScheduler
                                 }
                                 else
                                 {
-                                    nStatus = 2;
+                                    nStatus = 1;
                                     ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis",
                                         String.Format("Cache Service Response for UploadType: {0} with Transaction Id: {1} code: {2}  message: {3} url: {4}",
                                                         redisUpload.UploadType.ToString(), redisUpload.TransactionId, response?.code, response?.message, sRedisURL));

@@ -115,14 +115,19 @@ namespace NetNetAdminScheduler.WEBAPI
                     if (Enum.TryParse(sUploadType, out eRedisUploadType))
                     {
                         objTransactionData.UploadType = eRedisUploadType;
-                    }
-                    if (RedisDataUploader.UpdateStatus(eRedisUploadType, sTransactionId, (int)RedisUploadEvents.INPROGRESS, 0))
-                    {
-                        RedisDataUploader.Enqueue(objTransactionData);
-                    }
-                    objResponse.ResponseStatus = true;
+                        if (RedisDataUploader.UpdateStatus(eRedisUploadType, sTransactionId, (int)RedisUploadEvents.INPROGRESS, 0))
+                        {
+                            RedisDataUploader.Enqueue(objTransactionData);
+                        }
+                        objResponse.ResponseStatus = true;
 
-                    objResponse.ResponseObject = "success";
+                        objResponse.ResponseObject = "success";
+                    }
+                    else
+                    {
+                        objResponse.ResponseStatus = false;
+                        objResponse.Messages.Add("Invalid Upload Type");
+                    }
                 }
                 else
                 {
