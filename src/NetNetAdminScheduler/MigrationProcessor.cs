@@ -84,10 +84,10 @@ namespace NetNetAdminScheduler
             {
                 string sManagerIP = migrationcontrol.sManagerIP;
                 string sTransactionId = migrationcontrol.sTransactionId;
-                DataSet dsETA = FillMigrationTemplateDataSet();
-                if (dsETA != null && dsETA.Tables.Count > 0 && dsETA.Tables[0].Rows.Count > 0)
+                DataSet dsMigrationTemplate = FillMigrationTemplateDataSet();
+                if (dsMigrationTemplate != null && dsMigrationTemplate.Tables.Count > 0 && dsMigrationTemplate.Tables[0].Rows.Count > 0)
                 {
-                    MigrationTemplate oMigrationTemplate = new MigrationTemplate(dsETA, sManagerIP);
+                    MigrationTemplate oMigrationTemplate = new MigrationTemplate(dsMigrationTemplate, sManagerIP);
                     if (oMigrationTemplate != null)
                     {
                         Database dbNetNetAdmin = DatabaseFactory.CreateDatabase(GenericConfigManager.WEBADMIN_CONN_STRING, true);

@@ -65,10 +65,10 @@ namespace NetNetAdminScheduler
                             RedisUpload redisUpload = new RedisUpload();
                             redisUpload.TransactionId = dr["sTransactionId"].ToString();
                             redisUpload.UploadedTill = Convert.ToInt32(dr["nProcessedCount"]);
-                            RedisUploadType trRedisUploadType;
-                            if (Enum.TryParse(dr["sUploadType"].ToString(), out trRedisUploadType))
+                            RedisUploadType eRedisUploadType;
+                            if (Enum.TryParse(dr["sUploadType"].ToString(), out eRedisUploadType))
                             {
-                                redisUpload.UploadType = trRedisUploadType;
+                                redisUpload.UploadType = eRedisUploadType;
                             }
                             Enqueue(redisUpload);
                         }

@@ -43,19 +43,19 @@ namespace NetNetAdminScheduler
             MigrationTemplateId = Convert.ToInt32(dtDetails.Rows[0][Schedule.C_S_MigrationTemplateIdCol]);
             MigrationTemplateName = Convert.ToString(dtDetails.Rows[0][Schedule.C_S_MigrationTemplateNameCol]);
         }
-        public Schedule(DataRow dtDetails)
+        public Schedule(DataRow drDetails)
         {
-            ScheduleId = Convert.ToInt32(dtDetails[Schedule.C_S_ScheduleIdCol]);
-            ScheduleName = Convert.ToString(dtDetails[Schedule.C_S_ScheduleNameCol]);
-            DateTime dt = Convert.ToDateTime(dtDetails[Schedule.C_S_StartTimeCol]);
+            ScheduleId = Convert.ToInt32(drDetails[Schedule.C_S_ScheduleIdCol]);
+            ScheduleName = Convert.ToString(drDetails[Schedule.C_S_ScheduleNameCol]);
+            DateTime dt = Convert.ToDateTime(drDetails[Schedule.C_S_StartTimeCol]);
             StartTime = dt.TimeOfDay;
-            dt = Convert.ToDateTime(dtDetails[Schedule.C_S_EndTimeCol]);
+            dt = Convert.ToDateTime(drDetails[Schedule.C_S_EndTimeCol]);
             EndTime = dt.TimeOfDay;
-            dt = Convert.ToDateTime(dtDetails[Schedule.C_S_PollIntervalTimeCol]);
+            dt = Convert.ToDateTime(drDetails[Schedule.C_S_PollIntervalTimeCol]);
             PollInterval = dt.TimeOfDay;
-            Mode = (Schedule.MODE)Convert.ToInt32(dtDetails[Schedule.C_S_ModeCol]);
-            MigrationTemplateId = Convert.ToInt32(dtDetails[Schedule.C_S_MigrationTemplateIdCol]);
-            MigrationTemplateName = Convert.ToString(dtDetails[Schedule.C_S_MigrationTemplateNameCol]);
+            Mode = (Schedule.MODE)Convert.ToInt32(drDetails[Schedule.C_S_ModeCol]);
+            MigrationTemplateId = Convert.ToInt32(drDetails[Schedule.C_S_MigrationTemplateIdCol]);
+            MigrationTemplateName = Convert.ToString(drDetails[Schedule.C_S_MigrationTemplateNameCol]);
         }
     }
 }
