@@ -106,7 +106,7 @@ namespace NetNetAdminScheduler
                                     UploadedTill = 0,
                                     UploadType = RedisUploadType.UserMigration
                                 };
-                                if (RedisDataUploader.UpdateStatus(RedisUploadType.UserMigration, objResponse.ResponseObject.ToString(), 2, 0))
+                                if (RedisDataUploader.UpdateStatus(RedisUploadType.UserMigration, objResponse.ResponseObject.ToString(), (int)RedisUploadEvents.INPROGRESS, 0))
                                 {
                                     RedisDataUploader.Enqueue(objRedisUpload);
                                 }

@@ -211,9 +211,9 @@ namespace NetNetAdminScheduler
                     ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis", "Upload Type Start: " + redisUpload.UploadType);
                     int intStartIndex = 0;
                     intRowsCount = dtData.Rows.Count;
-                    int nStatus = 2;
+                    RedisUploadEvents eStatus = RedisUploadEvents.INPROGRESS;
                     int intEndIndex = intRowsCount > intBatchSize ? intBatchSize : intRowsCount;
-                    while (nStatus == 2)
+                    while (eStatus == RedisUploadEvents.INPROGRESS)
                     {
                         DataTable dtBatch = dtData.AsEnumerable().Where((row, index) => index >= intStartIndex && index < intEndIndex).CopyToDataTable();
                         string JSONData = JSONConverterMethod(dtBatch);
@@ -232,21 +232,21 @@ namespace NetNetAdminScheduler
                                     intStartIndex = intEndIndex;
                                     if (intEndIndex >= intRowsCount)
                                     {
-                                        nStatus = 3;
+                                        eStatus = RedisUploadEvents.COMPLETED;
                                     }
                                     intProcessedTill = Convert.ToInt32(dtBatch.Rows[dtBatch.Rows.Count - 1]["nId"]);
                                     intEndIndex = intStartIndex + intBatchSize;
                                 }
                                 else if (response.code == "e-103") //This error code comes when response of URL comes other than 200
                                 {
-                                    nStatus = 1;
+                                    eStatus = RedisUploadEvents.FAILED;
                                     ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis",
                                         String.Format("Cache Service Response for UploadType: {0}  with Transaction Id:  {1}  code: {2}  message: {3} url: {4}",
                                                         redisUpload.UploadType.ToString(), redisUpload.TransactionId, response?.code, response?.message, sRedisURL));
                                 }
                                 else
                                 {
-                                    nStatus = 1;
+                                    eStatus = RedisUploadEvents.FAILED;
                                     ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis",
                                         String.Format("Cache Service Response for UploadType: {0} with Transaction Id: {1} code: {2}  message: {3} url: {4}",
                                                         redisUpload.UploadType.ToString(), redisUpload.TransactionId, response?.code, response?.message, sRedisURL));
@@ -254,7 +254,7 @@ namespace NetNetAdminScheduler
                             }
                             else
                             {
-                                nStatus = 1;
+                                eStatus = RedisUploadEvents.FAILED;
                                 ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis",
                                         String.Format("Cache Service is unAvailable or Service TimeOut for UploadType: {0} with Transaction Id: {1} url: {2}",
                                                         redisUpload.UploadType.ToString(), redisUpload.TransactionId, sRedisURL));
@@ -262,22 +262,22 @@ namespace NetNetAdminScheduler
                         }
                         else
                         {
-                            nStatus = 1;
+                            eStatus = RedisUploadEvents.FAILED;
                             ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis", "Blank JSON Data formation for UploadType : "
                                 + redisUpload.UploadType.ToString() + " with Transaction Id " + redisUpload.TransactionId);
                         }
-                        if (nStatus == 3)
+                        if (eStatus == RedisUploadEvents.COMPLETED)
                         {
                             Common.AddStatusToScreen(String.Format("Redis Data Processing for Upload Type: {0} Completed", redisUpload.UploadType.ToString()),
                                 System.Drawing.Color.Green);
                         }
-                        else if (nStatus == 1)
+                        else if (eStatus == RedisUploadEvents.FAILED)
                         {
                             Common.AddStatusToScreen(String.Format("Redis Data Processing for Upload Type: {0} Failed", redisUpload.UploadType.ToString()),
                                 System.Drawing.Color.Red);
                         }
 
-                        UpdateStatus(redisUpload.UploadType, redisUpload.TransactionId, nStatus, intProcessedTill);
+                        UpdateStatus(redisUpload.UploadType, redisUpload.TransactionId, (int)eStatus, intProcessedTill);
                     }
                     ErrorLog.WriteLog("RedisUploader.cs", "UploadDataTableToRedis", "Upload Type End: " + redisUpload.UploadType);
                 }
