@@ -35,7 +35,7 @@ namespace NetNetAdminScheduler
                 btnStart.Enabled = false;
                 btnStop.Enabled = false;
                 // Populate SingleConnection parameters from DB settings
-                GenericConfigManager.PopulateConfigParamsFromDB(Convert.ToString(Application.StartupPath + @"\SingleConStrings.DAT"), "12");
+                GenericConfigManager.PopulateConfigParamsFromDB(Application.StartupPath + @"\SingleConStrings.DAT", "12");
                 btnStart.Enabled = true;
                 GetTemplate();
 

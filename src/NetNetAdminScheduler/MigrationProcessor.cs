@@ -122,8 +122,7 @@ namespace NetNetAdminScheduler
                     {
                         Common.AddStatusToScreen($"BOD Process for Manager IP: {sManagerIP} Failed", Color.Red);
                         objResponse.ResponseStatus = false;
-                        string sMsg = "Manager IP= " + sManagerIP + " does not exist in General Config Template";
-                        objResponse.Messages.Add(sMsg);
+                        objResponse.Messages.Add("Manager IP= " + sManagerIP + " does not exist in General Config Template");
                     }
                 }
                 else

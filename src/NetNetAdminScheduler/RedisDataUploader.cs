@@ -202,7 +202,7 @@ namespace NetNetAdminScheduler
                 int intProcessedTill = redisUpload.UploadedTill;
                 int intRowsCount = 0;
 
-                NodeResponse response = new NodeResponse();
+                NodeResponse response;
 
                 string sHashKey = FT.UserBL.Redis.CommonMethod.GetHashKey(redisUpload.UploadType.ToString());
                 string sRedisURL = ConfigManager.CACHE_SERVICE_URL + "uploadTypeData";

@@ -119,7 +119,7 @@ namespace NetNetAdminScheduler
             string strJSONData = string.Empty;
             try
             {
-                bool isEncryptPwd = ConfigManager.REDIS_WADATA_SYNC_FLAG == "ON" ? true : false;
+                bool isEncryptPwd = ConfigManager.REDIS_WADATA_SYNC_FLAG == "ON";
                 strJSONData = CommonMethod.FillUserData(dtData, isEncryptPwd);
             }
             catch (Exception ex)

@@ -15,16 +15,14 @@ namespace NetNetAdminScheduler.WEBAPI
         [HttpPost]
         public JSONResult SyncManagerDataBOD(object request)
         {
-            RestGenericResponse objResponse = new RestGenericResponse();
-            objResponse = SyncManagerData(request);
+            RestGenericResponse objResponse = SyncManagerData(request);
             return new JSONResult(JsonConvert.SerializeObject(ProcessJSONResponse(objResponse)), Request);
         }
         [Route("RedisUploadTypeData")]
         [HttpPost]
         public JSONResult RedisUploadTypeData(object request)
         {
-            RestGenericResponse objResponse = new RestGenericResponse();
-            objResponse = ProcessRedisUploadType(request);
+            RestGenericResponse objResponse = ProcessRedisUploadType(request);
             return new JSONResult(JsonConvert.SerializeObject(ProcessJSONResponse(objResponse)), Request);
         }
         [Route("RedisStatus")]
